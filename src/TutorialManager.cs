@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Video;
+using BossType = BossController.BossType;
 
 /// <summary>
 /// Holds at most one tutorial per level, chosen from the current chapter and level in Start. It is
