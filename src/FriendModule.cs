@@ -21,6 +21,6 @@ public class FriendModule : MonoBehaviour
 
     public void OnCallback_SendLife()
     {
-
+        SocialManager.Instance.SendGiftToFriend(_user.id, GlobalController.Consumables.Lives);
     }
 }

@@ -58,6 +58,13 @@ public class IAPManager : MonoBehaviour, IStoreListener {
         {
             return;
         }
+
+        var builder = ConfigurationBuilder.Instance(StandardPurchasingModule.Instance());
+        builder.AddProduct(tenGummy, ProductType.Consumable);
+        builder.AddProduct(fiftyGummy, ProductType.Consumable);
+        builder.AddProduct(oneHundredGummy, ProductType.Consumable);
+        builder.AddProduct(fiveHundredGummy, ProductType.Consumable);
+        UnityPurchasing.Initialize(this, builder);
     }
 
     private bool IsInitialized()
@@ -129,6 +136,11 @@ public class IAPManager : MonoBehaviour, IStoreListener {
             Application.platform == RuntimePlatform.OSXPlayer)
         {
             Debug.Log("RestorePurchases started ...");
+
+            var apple = m_StoreExtensionProvider.GetExtension<IAppleExtensions>();
+            apple.RestoreTransactions((result) => {
+                Debug.Log("RestorePurchases continuing: " + result + ". If no further messages, no purchases available to restore.");
+            });
         }
         else
         {

@@ -14,6 +14,10 @@ public class PathMove : MonoBehaviour {
     public bool _onLeft = true;
 
     void OnEnable() {
+        if (_onLeft)
+            MoveLeft();
+        else
+            MoveRight();
     }
 
     void MoveLeft()

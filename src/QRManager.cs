@@ -165,7 +165,7 @@ public class QRManager : MonoBehaviour
         {
             yield break;
         }
-        CommonUI.Instance.ShowRewardPrompt(_rewards[_index]._consumable, _rewards[_index]._quantity, this.gameObject, "Callback_RewardCollected", true);
+        CommonUI.Instance.ShowRewardPrompt(_rewards[_index]._consumable, _rewards[_index]._quantity, this.gameObject, "Callback_RewardCollected", false);
         PlayerManager.Instance.IncreaseUserConsumables(_rewards[_index]._consumable, _rewards[_index]._quantity);
         PlayerManager.Instance.SavePlayerData();
     }

@@ -398,6 +398,7 @@ public class SocialManager : MonoBehaviour
 
     public void SendGiftToFriend(string _friendId, GlobalController.Consumables _gift)
     {
+        StartCoroutine(Co_SendGiftToFriend(_friendId, _gift));
     }
 
     IEnumerator Co_SendGiftToFriend(string _friendId, GlobalController.Consumables _gift) {
