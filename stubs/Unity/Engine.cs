@@ -83,6 +83,7 @@ namespace UnityEngine
             Resources.registry.Clear();
             Time.Reset();
             Application.isEditor = false;
+            AudioListener.volume = 1f;
             SceneManager.Reset();
             Analytics.Analytics.events.Clear();
             Purchasing.StandInStore.Reset();
