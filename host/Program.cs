@@ -55,7 +55,12 @@ static class Program
         GameObject events = GameObject.Find("EventSystem");
         if (target == null) Console.WriteLine("(no active object " + words[0] + ")");
         else if (events == null || !events.GetComponent<EventSystem>().enabled) Console.WriteLine("(input is off, tap ignored)");
-        else if (words[0] == "click") target.GetComponent<IPointerClickHandler>().OnPointerClick(new PointerEventData(events.GetComponent<EventSystem>()));
+        else if (words[0] == "click")
+        {
+            IPointerClickHandler handler = target.GetComponent<IPointerClickHandler>();
+            if (handler == null) Console.WriteLine("(nothing to click on " + words[1] + ")");
+            else handler.OnPointerClick(new PointerEventData(events.GetComponent<EventSystem>()));
+        }
         else if (words.Length < 2) Console.WriteLine("(which method?)");
         else if (words.Length < 3) target.SendMessage(words[1]);
         else target.SendMessage(words[1], int.TryParse(words[2], out int number) ? number : (object)words[2]);

@@ -99,7 +99,9 @@ public static class Scenes
         foreach (string container in new[] { "_respawnSkipContainer", "_respawnAdvertContainer", "_levelInfoSkipContainer", "_livesAdvertContainer" })
         {
             Fill(ui, container);
-            Child((GameObject)typeof(CommonUI).GetField(container).GetValue(ui), "Button", false);
+            var slider = (GameObject)typeof(CommonUI).GetField(container).GetValue(ui);
+            slider.SetActive(true);
+            Child(slider, "Button", false);
         }
 
         ui._ConversationContainer = Child(ui, "_ConversationContainer", false);
