@@ -1894,9 +1894,9 @@ public class CommonUI : MonoBehaviour
         StartCoroutine(FadeBackdropShop(false, null));
         IncentiveManager.Instance.ShowIncentive();
 
-        // If the shop was reached from a power-up prompt, that prompt reopens with its stored
-        // product. Otherwise an open starter-pack offer reappears.
-        if (_powerup_open)
+        // If the shop was reached from the single power-up prompt, that prompt reopens with its
+        // stored product. Otherwise an open starter-pack offer reappears.
+        if (_powerup_open && _powerupSingularConsumables != null)
         {
             ShowPowerupSingularPrompt(_powerupSingularConsumables);
         } 

@@ -76,7 +76,12 @@ public class PlayerManager : MonoBehaviour
         switch (_consumable)
         {
             case GlobalController.Consumables.Gummies: _PlayerSaveData.gummies += _change; break;
-            case GlobalController.Consumables.Lives: _PlayerSaveData.lives = Math.Min(_PlayerSaveData.lives + _change, GlobalController.livesMaximum); break;
+            case GlobalController.Consumables.Lives:
+                _PlayerSaveData.lives = Math.Min(_PlayerSaveData.lives + _change, GlobalController.livesMaximum);
+                // Lives are the maximum less the regenerating ones, so a life gained ends the newest regeneration.
+                while (_change > 0 && _PlayerSaveData.livePenalties.Count > GlobalController.livesMaximum - _PlayerSaveData.lives)
+                    _PlayerSaveData.livePenalties.RemoveAt(_PlayerSaveData.livePenalties.Count - 1);
+                break;
             case GlobalController.Consumables.Token: _PlayerSaveData.tokens += _change; break;
             case GlobalController.Consumables.PowerupA: _PlayerSaveData.powerupA += _change; break;
             case GlobalController.Consumables.PowerupB: _PlayerSaveData.powerupB += _change; break;

@@ -382,7 +382,7 @@ public class SocialManager : MonoBehaviour
         
         form.AddField ("user_id", GetUserSocialId());
         form.AddField("user_score", 0);
-        form.AddField("user_chapter_level", PlayerManager.Instance.GetCurrentPlayerChapterLevel().ToString());
+        form.AddField("user_chapter_level", JsonUtility.ToJson(PlayerManager.Instance.GetCurrentPlayerChapterLevel()));
         
         using (UnityWebRequest download = UnityWebRequest.Post(url, form)) {
             yield return download.SendWebRequest();
