@@ -71,4 +71,15 @@ public abstract class GameTest : IDisposable
     }
 
     protected static T Find<T>(string path) { return Find(path).GetComponent<T>(); }
+
+    /// <summary>What the game logs while the action runs.</summary>
+    protected static string Logged(Action action)
+    {
+        TextWriter console = Console.Out;
+        var log = new StringWriter();
+        Console.SetOut(log);
+        try { action(); }
+        finally { Console.SetOut(console); }
+        return log.ToString();
+    }
 }

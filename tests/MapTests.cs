@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Analytics;
@@ -56,17 +55,6 @@ public class MapTests : GameTest
         return true;
     }
 
-    // What the game logs (sounds, prints) meanwhile.
-    static string Heard(Action action)
-    {
-        TextWriter console = Console.Out;
-        var heard = new StringWriter();
-        Console.SetOut(heard);
-        try { action(); }
-        finally { Console.SetOut(console); }
-        return heard.ToString();
-    }
-
     [Fact]
     public void SpotlitChapterShowsItsInfoOnceTheScrollSlowsAndPlayOpensItsMap()
     {
@@ -76,7 +64,7 @@ public class MapTests : GameTest
 
         ScrollRect scroll = BedroomUI.Instance._chapterRect;
         scroll.velocity = new Vector2(500, 0);
-        string heard = Heard(() => { Centre(1); Engine.Step(); });
+        string heard = Logged(() => { Centre(1); Engine.Step(); });
         Assert.Contains("[Audio] _genericTap", heard);
         Assert.Equal(1, BedroomUI.Instance._selectedChapter);
         Assert.False(UI._chapterInfoPromp.activeSelf);
@@ -101,7 +89,7 @@ public class MapTests : GameTest
         Centre(2);
         Engine.Run(1f);
         Assert.Equal(new[] { "Candy Meadow", "0/30", "0/10", "0%" }, Info());
-        Assert.Contains("chapter not unlocked", Heard(() => Tap("OnCallback_ChapterInfo_Play")));
+        Assert.Contains("chapter not unlocked", Logged(() => Tap("OnCallback_ChapterInfo_Play")));
         Assert.False(BedroomUI.Instance._levelSelectWindow.activeSelf);
         Assert.True(UI._chapterInfoPromp.activeSelf);
 
@@ -135,7 +123,7 @@ public class MapTests : GameTest
         foreach (LevelSelectionButton grey in new[] { missing, Level(0, 11) })
         {
             Assert.False(grey._pedestalOn.gameObject.activeSelf);
-                Assert.True(grey._pedestalFlat.gameObject.activeSelf);
+            Assert.True(grey._pedestalFlat.gameObject.activeSelf);
             Assert.Equal(0.6f, grey._pedestalFlat.color.g, 3);
             Assert.False(grey._chest.activeSelf);
         }

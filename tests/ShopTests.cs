@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Analytics;
@@ -111,25 +110,11 @@ public class ShopTests : GameTest
     [Fact]
     public void IAPManagerStartsTheStoreAndBuysOnlyKnownAmounts()
     {
-        TextWriter console = Console.Out;
-        var log = new StringWriter();
-        Console.SetOut(log);
-        try
-        {
-            Load("Bedroom");
-            Assert.Contains("OnInitialized: PASS", log.ToString());
-            int mark = log.ToString().Length;
-            IAPManager.Instance.BuyGummy(7);
-            Engine.Step();
-            Assert.DoesNotContain("Purchas", log.ToString().Substring(mark));
-
-            IAPManager.Instance.BuyGummy(50);
-            Engine.Step();
-            string tail = log.ToString().Substring(mark);
-            Assert.Contains("Purchasing product asychronously: 'gummies_b'", tail);
-            Assert.Contains("OnPurchaseFailed: FAIL. Product: 'gummies_b', PurchaseFailureReason: PaymentDeclined", tail);
-        }
-        finally { Console.SetOut(console); }
+        Assert.Contains("OnInitialized: PASS", Logged(() => Load("Bedroom")));
+        Assert.DoesNotContain("Purchas", Logged(() => { IAPManager.Instance.BuyGummy(7); Engine.Step(); }));
+        string bought = Logged(() => { IAPManager.Instance.BuyGummy(50); Engine.Step(); });
+        Assert.Contains("Purchasing product asychronously: 'gummies_b'", bought);
+        Assert.Contains("OnPurchaseFailed: FAIL. Product: 'gummies_b', PurchaseFailureReason: PaymentDeclined", bought);
     }
 
     [Fact]

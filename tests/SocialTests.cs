@@ -1,25 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Analytics;
 using UnityEngine.SceneManagement;
 using Xunit;
-
-static class Console2
-{
-    /// <summary>What the game logs while the action runs.</summary>
-    public static string Capture(Action action)
-    {
-        TextWriter was = Console.Out;
-        var log = new StringWriter();
-        Console.SetOut(log);
-        try { action(); }
-        finally { Console.SetOut(was); }
-        return log.ToString();
-    }
-}
 
 public class SocialTests : GameTest
 {
@@ -61,7 +46,7 @@ public class SocialTests : GameTest
         Assert.Equal("10001", gift["user_fbid"]);
         Assert.Equal(SystemInfo.deviceUniqueIdentifier, gift["user_udid"]);
 
-        Assert.Contains("\"invited\"", Console2.Capture(() => { ui.Social_InviteFriend(); Engine.Step(); }));
+        Assert.Contains("\"invited\"", Logged(() => { ui.Social_InviteFriend(); Engine.Step(); }));
     }
 
     [Fact]
@@ -85,7 +70,7 @@ public class SocialTests : GameTest
         Engine.Step();
         string save = PlayerManager.Instance.GetRawPlayerData();
         social._download = true;
-        Assert.Contains("Cloud Data Download; " + save, Console2.Capture(() => Engine.Step()));
+        Assert.Contains("Cloud Data Download; " + save, Logged(() => Engine.Step()));
 
         CommonUI.Instance.Social_Connect();
         Engine.Run(1f);
@@ -267,7 +252,7 @@ public class ComponentTests : GameTest
         Assert.Equal(Screen.height, Find("SceneLoadManager/loadScreen").transform.position.y, 3);
 
         SceneChangeTest logger = SceneChangeTest.Instance;
-        string log = Console2.Capture(() =>
+        string log = Logged(() =>
         {
             ScenePreloader.Instance.BeginLoadScene("QRScan");
             Engine.Run(0.2f);
