@@ -7,13 +7,10 @@ using UnityEngine;
 
 public class IronSourcePlacement
 {
-    readonly string _name, _rewardName;
     readonly int _amount;
 
-    internal IronSourcePlacement(string name, string rewardName, int amount) { _name = name; _rewardName = rewardName; _amount = amount; }
+    internal IronSourcePlacement(int amount) { _amount = amount; }
 
-    public string getPlacementName() { return _name; }
-    public string getRewardName() { return _rewardName; }
     public int getRewardAmount() { return _amount; }
 }
 
@@ -41,11 +38,11 @@ public static class IronSourceEvents
 
 public class IronSource
 {
-    /// <summary>Placement: reward name, amount, and the number of videos allowed.</summary>
-    static readonly Dictionary<string, (string reward, int amount, int cap)> _placements = new Dictionary<string, (string, int, int)>
+    /// <summary>Placement: reward amount, and the number of videos allowed.</summary>
+    static readonly Dictionary<string, (int amount, int cap)> _placements = new Dictionary<string, (int, int)>
     {
-        { "ExtraShot", ("Bubbles", 5, 3) },
-        { "ExtraLife", ("Lives", 1, 3) },
+        { "ExtraShot", (5, 3) },
+        { "ExtraLife", (1, 3) },
     };
     static readonly Dictionary<string, int> _shown = new Dictionary<string, int>();
 
@@ -66,8 +63,8 @@ public class IronSource
             return;
         }
         _shown[placementName] = _shown.GetValueOrDefault(placementName) + 1;
-        var (reward, amount, _) = _placements[placementName];
+        int amount = _placements[placementName].amount;
         Debug.Log("[IronSource] Rewarded video played; " + placementName);
-        Engine.NextFrame(() => IronSourceEvents.Rewarded(new IronSourcePlacement(placementName, reward, amount)));
+        Engine.NextFrame(() => IronSourceEvents.Rewarded(new IronSourcePlacement(amount)));
     }
 }

@@ -397,7 +397,6 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
         public static float time { get; private set; }
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
@@ -405,11 +404,10 @@ namespace UnityEngine
         internal static void Advance(float dt)
         {
             frameCount++;
-            unscaledDeltaTime = dt;
             deltaTime = dt * timeScale;
             time += deltaTime;
         }
 
-        internal static void Reset() { deltaTime = unscaledDeltaTime = time = 0; timeScale = 1; }
+        internal static void Reset() { deltaTime = time = 0; timeScale = 1; }
     }
 }

@@ -195,7 +195,6 @@ namespace UnityEngine
         public string text { get; }
         public string error { get; }
         public float progress { get { return 1f; } }
-        public bool isDone { get { return true; } }
         public override bool keepWaiting { get { return false; } }
 
         public static string EscapeURL(string s) { return WebUtility.UrlEncode(s); }

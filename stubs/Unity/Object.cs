@@ -136,8 +136,6 @@ namespace UnityEngine
                 if (this is MonoBehaviour mb && owner.activeInHierarchy) Engine.SetLive(mb, value);
             }
         }
-
-        public bool isActiveAndEnabled { get { return enabledFlag && owner.activeInHierarchy; } }
     }
 
     public class MonoBehaviour : Behaviour
@@ -146,7 +144,6 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-        public void StopAllCoroutines() { Engine.StopCoroutines(this); }
 
         public static void print(object message) { Debug.Log(message); }
     }
@@ -174,7 +171,6 @@ namespace UnityEngine
         }
 
         public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
 
         public Transform parent { get { return _parent; } set { SetParent(value); } }
         public int childCount { get { return children.Count; } }
