@@ -303,11 +303,12 @@ public class ShopTests : GameTest
     }
 
     [Fact]
-    public void ReceiptsTheStoreDidNotIssueArePurchaseFailuresThatGrantNothing()
+    public void UnpaidOrUnissuedReceiptsArePurchaseFailuresThatGrantNothing()
     {
         Load("Bedroom");
-        StandInStore.paid = true;
         var forged = new Product();
+        Assert.False(UI.ProcessPurchase(forged));
+        StandInStore.paid = true;
         Assert.False(UI.ProcessPurchase(forged));
 
         UI.ShowShopPrompt();
