@@ -42,7 +42,7 @@ public abstract class GameTest : IDisposable
         Debug.exceptions.Clear();
     }
 
-    /// <summary>Quits nothing: the game starts again from its saved PlayerPrefs.</summary>
+    /// <summary>Starts the game again, as after a relaunch, from its saved PlayerPrefs.</summary>
     protected static void Restart()
     {
         foreach (KeyValuePair<FieldInfo, object> s in _statics) s.Key.SetValue(null, s.Value);
