@@ -2123,8 +2123,8 @@ public class CommonUI : MonoBehaviour
         _loader.SetActive(true);
     }
     /// <summary>
-    /// The 10-gummy reward is granted on every successful authentication, whether or not the social
-    /// panel is open.
+    /// The 10-gummy reward is granted when the player connects from the social panel, not when a
+    /// signed-in session is re-established at a scene load.
     /// </summary>
     public void OnCallback_Social_AuthSuccess()
     {
@@ -2132,11 +2132,11 @@ public class CommonUI : MonoBehaviour
         {
             ShowSocialPrompt();
             _loader.SetActive(false);
-        }
 
-        PlayerManager.Instance.IncreaseUserConsumables(GlobalController.Consumables.Gummies, 10);
-        PlayerManager.Instance.SavePlayerData();
-        PurchaseFX.Instance.AddGummies(10);
+            PlayerManager.Instance.IncreaseUserConsumables(GlobalController.Consumables.Gummies, 10);
+            PlayerManager.Instance.SavePlayerData();
+            PurchaseFX.Instance.AddGummies(10);
+        }
 
     }
     public void OnCallback_Social_ProfileComplete()

@@ -496,27 +496,12 @@ public class LivesManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Removes at most two of the newest penalties, whatever _quantity is. LateUpdate then
-    /// re-derives lives from the count.
+    /// Adds _quantity lives; each life gained ends one regeneration.
     /// </summary>
     public void AddLives(int _quantity)
     {
         Debug.Log("[Lives Manager] Adding lives; " + _quantity);
 
-        int _penalties = PlayerManager.Instance._PlayerSaveData.livePenalties.Count;
-
-
-        if (_penalties > 0)
-        {
-            PlayerManager.Instance._PlayerSaveData.livePenalties.RemoveAt(PlayerManager.Instance._PlayerSaveData.livePenalties.Count - 1);
-        }
-
-        if(_penalties > 1)
-        {
-            PlayerManager.Instance._PlayerSaveData.livePenalties.RemoveAt(PlayerManager.Instance._PlayerSaveData.livePenalties.Count - 1);
-        }
-
-    
         PlayerManager.Instance.IncreaseUserConsumables(GlobalController.Consumables.Lives, _quantity);
     }
 

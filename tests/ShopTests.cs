@@ -49,7 +49,7 @@ public class ShopTests : GameTest
         UI.OnCallback_Lives_WatchAdvert();
         Engine.Run(0.2f);
         Assert.False(UI._livesContainer.activeSelf);
-        Assert.InRange(Player.Lives, 3, 4);
+        Assert.Equal(3, Player.Lives);
         Assert.Equal(5 - Player._PlayerSaveData.livePenalties.Count, Player.Lives);
 
         for (int i = 0; i < 2; i++)

@@ -31,6 +31,10 @@ public class SocialTests : GameTest
         Assert.Equal("Sam Standin", ui._socialProfileName.text);
         Assert.NotNull(ui._socialProfilePicture.texture);
         Assert.Equal(SocialManager.Instance._Friends.Count.ToString(), ui._socialProfileFriends.text);
+        Load("Bedroom");
+        Assert.Equal(gummies + 10, PlayerManager.Instance.Gummies);
+        ui = CommonUI.Instance;
+        ui.ShowSocialPrompt();
 
         ui.Social_ShowFriends();
         Transform list = ui._socialFriends.GetComponent<FriendsPopulator>()._container;
