@@ -3,6 +3,8 @@
 //   <object path> <Method> [argument]   a tap on a UI button wired to that method (SendMessage;
 //                                       the argument an integer when it parses)
 //   click <object path>                 a pointer click, as on a level button
+//   drag <object path> <dx>             moves that object by dx along x, as a finger dragging a
+//                                       scroll view's content
 //   wait <seconds>                      runs that much game time
 //   look [object path]                  prints the active objects under it with their Text
 //   quit                                OnApplicationQuit, then exit; so does the end of input
@@ -51,7 +53,7 @@ static class Program
                 return;
         }
 
-        GameObject target = Find(words[0] == "click" ? words[1] : words[0]);
+        GameObject target = Find(words[0] == "click" || words[0] == "drag" ? words[1] : words[0]);
         GameObject events = GameObject.Find("EventSystem");
         if (target == null) Console.WriteLine("(no active object " + words[0] + ")");
         else if (events == null || !events.GetComponent<EventSystem>().enabled) Console.WriteLine("(input is off, tap ignored)");
@@ -61,6 +63,7 @@ static class Program
             if (handler == null) Console.WriteLine("(nothing to click on " + words[1] + ")");
             else handler.OnPointerClick(new PointerEventData(events.GetComponent<EventSystem>()));
         }
+        else if (words[0] == "drag") target.transform.localPosition += new Vector3(float.Parse(words[2], CultureInfo.InvariantCulture), 0, 0);
         else if (words.Length < 2) Console.WriteLine("(which method?)");
         else if (words.Length < 3) target.SendMessage(words[1]);
         else target.SendMessage(words[1], int.TryParse(words[2], out int number) ? number : (object)words[2]);

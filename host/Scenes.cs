@@ -194,6 +194,7 @@ public static class Scenes
         for (int c = 0; c < chapters; c++)
         {
             LevelMap map = Child<LevelMap>(maps, "Map" + c);
+            map.gameObject.SetActive(false);
             map._chapter = c;
             map._backgroundShared = background;
             map._scroll = bedroom._levelRect;

@@ -27,7 +27,7 @@ public class UIProgression : MonoBehaviour
 
     /// <summary>
     /// The first visit to a chapter reveals its map. With replay, the last played level's button
-    /// plays its stars, then its reward where it has one.
+    /// plays its stars, then its reward where it has one; then the next level's pedestal is refreshed.
     /// </summary>
     public void ChapterSelected(int _chapter, bool _replay)
     {
@@ -44,10 +44,10 @@ public class UIProgression : MonoBehaviour
             return;
 
         ChapterLevel _last = PlayerManager.Instance._PlayerSaveData.levelTracker.lastLevelPlayed;
-        StartCoroutine(Replay(_map._pedestals[_last.level]));
+        StartCoroutine(Replay(_map, _map._pedestals[_last.level]));
     }
 
-    IEnumerator Replay(LevelSelectionButton _button)
+    IEnumerator Replay(LevelMap _map, LevelSelectionButton _button)
     {
         CommonUI.Instance.AllowInteraction(false);
         _button.PlayProgression_Stars();
@@ -58,6 +58,14 @@ public class UIProgression : MonoBehaviour
             _button.PlayProgression_Reward();
         else
             CommonUI.Instance.AllowInteraction(true);
+
+        // The next level takes its state from the save, and a trap level reveals itself.
+        if (_button.levelNumber + 1 < _map._pedestals.Count)
+        {
+            LevelSelectionButton _next = _map._pedestals[_button.levelNumber + 1];
+            _next.OnEnable();
+            _next.ProgressionUpdated();
+        }
     }
 
     public void ForceReplay()

@@ -78,6 +78,7 @@ public class MapTests : GameTest
         Tap("OnCallback_ChapterInfo_Play");
         Assert.True(BedroomUI.Instance._levelSelectWindow.activeSelf);
         Assert.Same(BedroomUI.Instance.chapters[1], BedroomUI.Instance._levelRect.content);
+        Assert.Same(BedroomUI.Instance.chapters[1], BedroomUI.Instance.chapters[1].GetComponent<LevelMap>()._backgroundShared.transform.parent);
         Assert.False(BedroomUI.Instance.chapters[0].gameObject.activeSelf);
         Assert.False(InputOn); // UIProgression.ChapterSelected: the first visit's reveal has begun
     }
@@ -229,6 +230,7 @@ public class MapTests : GameTest
         Tap("CloseRewardPrompt");
         Assert.Equal(20, PM.Gummies);
         Assert.False(Level(0, 4)._chest.activeSelf);
+        Assert.True(Level(0, 5).unlocked);
 
         for (int i = 0; i < GlobalController.countSkipFails; i++) Play(0, 5, 0);
         Assert.True(Click(0, 5));
