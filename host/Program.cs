@@ -53,10 +53,9 @@ static class Program
                 return;
         }
 
-        string path = words[0] == "click" || words[0] == "drag" ? words[1] : words[0];
-        GameObject target = Find(path);
+        GameObject target = Find(words[0] == "click" || words[0] == "drag" ? words[1] : words[0]);
         GameObject events = GameObject.Find("EventSystem");
-        if (target == null) Console.WriteLine("(no active object " + path + ")");
+        if (target == null) Console.WriteLine("(no active object " + words[0] + ")");
         else if (events == null || !events.GetComponent<EventSystem>().enabled) Console.WriteLine("(input is off, tap ignored)");
         else if (words[0] == "click")
         {
