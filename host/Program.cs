@@ -53,9 +53,10 @@ static class Program
                 return;
         }
 
-        GameObject target = Find(words[0] == "click" || words[0] == "drag" ? words[1] : words[0]);
+        string path = words[0] == "click" || words[0] == "drag" ? words[1] : words[0];
+        GameObject target = Find(path);
         GameObject events = GameObject.Find("EventSystem");
-        if (target == null) Console.WriteLine("(no active object " + words[0] + ")");
+        if (target == null) Console.WriteLine("(no active object " + path + ")");
         else if (events == null || !events.GetComponent<EventSystem>().enabled) Console.WriteLine("(input is off, tap ignored)");
         else if (words[0] == "click")
         {
