@@ -5,8 +5,8 @@ set -euo pipefail
 cd "$(dirname "$0")"
 port=${PORT:-8787}
 dotnet build host -nologo -v q > /dev/null
-dotnet stubs/bin/Debug/net10.0/Stubs.dll "$port" > /dev/null &
+exec 3< <(exec dotnet stubs/bin/Debug/net10.0/Stubs.dll "$port")
 server=$!
 trap 'kill $server' EXIT
-for i in $(seq 50); do (echo > /dev/tcp/127.0.0.1/$port) 2> /dev/null && break; sleep 0.1; done
+read -r -u 3 listening # the server's "Listening on" line: nothing connects before it
 STANDIN_SERVER=http://127.0.0.1:$port dotnet host/bin/Debug/net10.0/Host.dll

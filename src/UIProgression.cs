@@ -59,8 +59,9 @@ public class UIProgression : MonoBehaviour
         else
             CommonUI.Instance.AllowInteraction(true);
 
-        // The next level takes its state from the save, and a trap level reveals itself.
-        if (_button.levelNumber + 1 < _map._pedestals.Count)
+        // The next level, where the chapter has one, takes its state from the save, and a trap level reveals itself.
+        if (_button.levelNumber + 1 < _map._pedestals.Count
+            && LevelManager.Instance.DoesChapterLevelExist(new ChapterLevel(_button.chapterNumber, _button.levelNumber + 1)))
         {
             LevelSelectionButton _next = _map._pedestals[_button.levelNumber + 1];
             _next.OnEnable();

@@ -238,6 +238,16 @@ public class MapTests : GameTest
         Assert.True(UI._shopContainer.activeSelf);
         Assert.Equal(20, PM.Gummies);
         Assert.Equal(0, PM.GetChapterLevelData(new ChapterLevel(0, 5)).stars);
+
+        // The chapter's last level has no next level to refresh.
+        for (int l = 5; l < 9; l++) Play(0, l, 1);
+        for (int i = 0; i < GlobalController.countSkipFails; i++) Play(0, 9, 0);
+        PM.IncreaseUserConsumables(GlobalController.Consumables.Gummies, 40);
+        Level(0, 9).OnEnable();
+        Assert.True(Click(0, 9));
+        Tap("OnCallback_Skip");
+        Engine.Run(6f);
+        Assert.Equal(3, Level(0, 9).stars.Count(s => s.gameObject.activeSelf));
     }
 
     [Fact]
