@@ -242,6 +242,9 @@ public static class Scenes
         VideoPlayer video = Child<VideoPlayer>(tutorial._pages[0], "VIDEO");
         video.clip = new VideoClip { name = "AimShoot" };
         video.gameObject.AddComponent<RawImage>();
+        video = Child<VideoPlayer>(tutorial._pages[1], "VIDEO");
+        video.clip = new VideoClip { name = "MatchThree" };
+        video.gameObject.AddComponent<RawImage>();
         Resources.registry["Tutorials/AimShoot"] = tutorial.gameObject;
 
         TutorialManager tutorials = Root<TutorialManager>();

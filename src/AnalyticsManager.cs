@@ -35,6 +35,8 @@ public class AnalyticsManager : MonoBehaviour
             _eventData.Add("chapter", _chapterlevel.chapter);
             _eventData.Add("level", _chapterlevel.level);
             _eventData.Add("response", _response.ToString());
+            _eventData.Add("session", _session);
+            _eventData.Add("score", _score);
             _eventData.Add("remaining", _remaining);
             _eventData.Add("powerups", _powerups);
             _eventData.Add("continues", _continues);

@@ -95,9 +95,9 @@ public class ChapterSelectionButton : MonoBehaviour
 
     IEnumerator WaitAndShow()
     {
-        // Waits while the scroll moves right faster than 100 units per second, then half a second
-        // more, and shows the prompt only if still spotlighted and allowed.
-        while (_scroll.velocity.x > 100.0f)
+        // Waits while the scroll moves faster than 100 units per second either way, then half a
+        // second more, and shows the prompt only if still spotlighted and allowed.
+        while (Mathf.Abs(_scroll.velocity.x) > 100.0f)
         {
             yield return null;
         }

@@ -992,6 +992,7 @@ public class CommonUI : MonoBehaviour
     public void OnCallback_ShowRetryPrompt_Close()
     {
         _retryPrompt.SetActive(false);
+        _retry_open = false;
         if (_retryCallback != null)
         {
             _retryCallback.SendMessage(_retryCallbackMethod + "_Cancelled");
@@ -1014,6 +1015,7 @@ public class CommonUI : MonoBehaviour
         else
         {
             _retryPrompt.SetActive(false);
+            _retry_open = false;
             if (_retryCallback != null)
             {
                 _retryCallback.SendMessage(_retryCallbackMethod + "_Confirm");
@@ -1819,6 +1821,7 @@ public class CommonUI : MonoBehaviour
         else if (_starterPackContainer.activeSelf)
         {
             OnCallback_Incentives_Close();
+            _incentive_open = true;
             StartCoroutine(ShowShopPrompt_Delay());
         }
         else

@@ -169,6 +169,7 @@ public class LivesManager : MonoBehaviour
                 Debug.LogError("connection time out");
                 _hasConnection = false;
                 _Time = System.DateTime.Now;
+                www.Dispose();
                 yield break;
 
             }
@@ -192,11 +193,13 @@ public class LivesManager : MonoBehaviour
             Debug.LogError("connection error");
             _hasConnection = false;
             _Time = System.DateTime.Now;
+            www.Dispose();
             yield break;
         }
 
 
         string _time = www.text;
+        www.Dispose();
 
 
 
@@ -208,6 +211,8 @@ public class LivesManager : MonoBehaviour
         dtDateTime = dtDateTime.AddSeconds(_long).ToLocalTime();
 
         _Time = dtDateTime;
+        // The game time counted before this sync is already in the server's time.
+        this._time = 0f;
 
         print("Server Time; " + _time + " Serial; " + _Time);
 

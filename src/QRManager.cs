@@ -58,7 +58,16 @@ public class QRManager : MonoBehaviour
         yield return www;
         print("server response: " + www.text);
 
-        _response = JsonUtility.FromJson<QrReturn>(www.text);
+        // A failed request or a body that is no answer grants nothing.
+        try { _response = string.IsNullOrEmpty(www.error) ? JsonUtility.FromJson<QrReturn>(www.text) : null; }
+        catch (System.ArgumentException) { _response = null; }
+        if (_response == null)
+        {
+            Debug.LogError("[QRManager] No answer from the server; " + www.error);
+            www.Dispose();
+            yield break;
+        }
+        www.Dispose();
         SetRewards();
     }
 

@@ -163,9 +163,14 @@ public class SocialManager : MonoBehaviour
         Debug.Log("[Facebook] CALLBACK; " + _callback.RawResult.ToString());
 
         IDictionary<string, object> _result = _callback.ResultDictionary;
+        if (_result == null || !_result.ContainsKey("id")) {
+            Debug.LogError("[SocialManager] No profile; " + _callback.RawResult);
+            return;
+        }
         _User.name = _result["name"].ToString();
         _User.id = _result["id"].ToString();
-        _User.email = _result["email"].ToString();
+        // Without the email permission the profile has no email.
+        _User.email = _result.ContainsKey("email") ? _result["email"].ToString() : string.Empty;
 
         FB.API("/me/picture?height=256", HttpMethod.GET, FBCallback_Picture);
     }
@@ -190,10 +195,6 @@ public class SocialManager : MonoBehaviour
             _Friends.Add(friend);
         }
 
-        for (int x = 0; x < 17; x++) {
-            _Friends.Add(_Friends[0]);
-        }
-
         StartCoroutine(Co_GetUserData());
 
         CommonUI.Instance.OnCallback_Social_ProfileComplete();
@@ -202,9 +203,10 @@ public class SocialManager : MonoBehaviour
     IEnumerator Co_GetUserData() {
         for (int i = 0; i < _Friends.Count; i++) {
             string _api = string.Empty + _Friends[i].id + "/picture?height=128";
+            _pictureFriend = i;
             FB.API(_api, HttpMethod.GET, FBCallback_FriendProfilePicture);
 
-            while (_Friends[i].picture == null) {
+            while (_pictureFriend == i) {
                 yield return null;
             }
 
@@ -218,12 +220,12 @@ public class SocialManager : MonoBehaviour
         }
     }
 
+    // The friend whose picture was asked for; -1 once the answer, picture or not, has come.
+    int _pictureFriend = -1;
+
     public void FBCallback_FriendProfilePicture(IGraphResult _callback) {
-        for (int i = 0; i < _Friends.Count; i++) {
-            if (_Friends[i].picture == null) {
-                _Friends[i].picture = _callback.Texture;
-            }
-        }
+        _Friends[_pictureFriend].picture = _callback.Texture;
+        _pictureFriend = -1;
     }
     
     private void Update() {
@@ -243,7 +245,7 @@ public class SocialManager : MonoBehaviour
     #region Load User
     
     IEnumerator UploadData() {
-        string url = "http://www.game-backend.example/TAM/upload.php";
+        string url = "https://www.game-backend.example/TAM/upload.php";
         WWWForm form = new WWWForm();
         form.AddField ("user_udid", _id);
         form.AddField("user_data", PlayerManager.Instance.GetRawPlayerData());
@@ -261,11 +263,12 @@ public class SocialManager : MonoBehaviour
     }
     
     IEnumerator DownloadData() {
-        string url = "http://www.game-backend.example/TAM/" + _id + ".txt";
+        string url = "https://www.game-backend.example/TAM/" + _id + ".txt";
         WWW www = new WWW(url);
         yield return www;
         
         Debug.Log("[SocialManager] Cloud Data Download; " + www.text);
+        www.Dispose();
     }
 
     #endregion Load User
@@ -296,7 +299,7 @@ public class SocialManager : MonoBehaviour
 
         FB.AppRequest(
             message: _message,
-            to: null,
+            to: new List<string> {_friendId},
             filters: filters,
             excludeIds: null,
             maxRecipients: null,
@@ -377,11 +380,14 @@ public class SocialManager : MonoBehaviour
     
     
     IEnumerator Co_SubmitPlayerProgress() {
-        string url = "http://www.game-backend.example/TAM/submit.php";
+        string url = "https://www.game-backend.example/TAM/submit.php";
         WWWForm form = new WWWForm();
         
         form.AddField ("user_id", GetUserSocialId());
-        form.AddField("user_score", 0);
+        int _score = 0;
+        foreach (PlayerManager.SaveData.ChapterLevelData _chapter in PlayerManager.Instance._PlayerSaveData.chapterLevelData)
+            foreach (PlayerManager.SaveData.LevelData _level in _chapter.level) _score += _level.points;
+        form.AddField("user_score", _score);
         form.AddField("user_chapter_level", JsonUtility.ToJson(PlayerManager.Instance.GetCurrentPlayerChapterLevel()));
         
         using (UnityWebRequest download = UnityWebRequest.Post(url, form)) {
@@ -402,7 +408,7 @@ public class SocialManager : MonoBehaviour
     }
 
     IEnumerator Co_SendGiftToFriend(string _friendId, GlobalController.Consumables _gift) {
-        string url = "http://www.game-backend.example/TAM/send.php";
+        string url = "https://www.game-backend.example/TAM/send.php";
         WWWForm form = new WWWForm();
         
         form.AddField ("user_udid", Common.GetUserId());

@@ -325,12 +325,11 @@ public class TutorialManager : MonoBehaviour
             yield break;
         }
 
-        // One helper player on this object prepares every clip in turn. Each call adds another
-        // component.
-        VideoPlayer _video = gameObject.AddComponent<VideoPlayer>();
-
+        // Each clip is prepared by a helper player of its own on this object, so each page keeps its
+        // own texture. Each call adds more components.
         for (int i = 0; i < _videosToLoad.Count; i++)
         {
+            VideoPlayer _video = gameObject.AddComponent<VideoPlayer>();
             _video.clip = _videosToLoad[i].clip;
             _video.Prepare();
 
@@ -341,7 +340,7 @@ public class TutorialManager : MonoBehaviour
             }
 
             _videosToLoad[i].clip = _video.clip;
-            // Every RawImage gets the helper player's texture, the same texture for all pages.
+            // Each RawImage gets the texture of the helper player that prepared its clip.
             _videosToLoad[i].gameObject.GetComponent<RawImage>().texture = _video.texture;
         }
     }

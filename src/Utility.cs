@@ -14,7 +14,7 @@ public class Utility
     /// <returns></returns>
     public static bool CheckIsUrlFormat(string strValue)
     {
-        string strRegex = @"(http://)?([\w-]+\.)+[\w-]+(/[\w- ./?%&=]*)?";
+        string strRegex = @"^(http://)?([\w-]+\.)+[\w-]+(/[\w- ./?%&=]*)?$";
         return Utility.CheckIsFormat(strRegex, strValue);
     }
 

@@ -1,6 +1,7 @@
 // Stand-in for the Facebook SDK (sign-in). Login succeeds as a stand-in user whose profile and
 // friends come from facebook.json; "/me?fields=…", "/me/picture…", "/me/friends" and
-// "<id>/picture…" answer from it. Answers arrive on the next frame, as the SDK's do.
+// "<id>/picture…" answer from it; without the email or user_friends permission the profile has no
+// email and the friends list is empty. Answers arrive on the next frame, as the SDK's do.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -61,6 +62,10 @@ namespace Facebook.Unity
             }
         }
 
+        /// <summary>Permissions the user declines at login, and graph paths that answer with an
+        /// error; only a test's own call sets them.</summary>
+        public static readonly HashSet<string> declined = new HashSet<string>(), failing = new HashSet<string>();
+
         public static bool IsInitialized { get; private set; }
         public static bool IsLoggedIn { get { return AccessToken.CurrentAccessToken != null; } }
         public static string ClientToken { get { return string.Empty; } }
@@ -69,6 +74,8 @@ namespace Facebook.Unity
         {
             IsInitialized = false;
             AccessToken.CurrentAccessToken = null;
+            declined.Clear();
+            failing.Clear();
         }
 
         public static void Init(InitDelegate onInitComplete, HideUnityDelegate onHideUnity)
@@ -83,7 +90,7 @@ namespace Facebook.Unity
         {
             Engine.NextFrame(() =>
             {
-                AccessToken.CurrentAccessToken = new AccessToken { UserId = User.GetProperty("id").GetString(), TokenString = Guid.NewGuid().ToString("N"), Permissions = permissions.ToList() };
+                AccessToken.CurrentAccessToken = new AccessToken { UserId = User.GetProperty("id").GetString(), TokenString = Guid.NewGuid().ToString("N"), Permissions = permissions.Except(declined).ToList() };
                 callback(new Result { RawResult = "{\"access_token\":\"" + AccessToken.CurrentAccessToken.TokenString + "\"}" });
             });
         }
@@ -92,18 +99,25 @@ namespace Facebook.Unity
         {
             var result = new Result();
             string path = query.Split('?')[0].Trim('/');
-            if (path.EndsWith("/picture"))
+            bool granted(string permission) => AccessToken.CurrentAccessToken.Permissions.Contains(permission);
+            if (failing.Contains(path))
+            {
+                result.ResultDictionary["error"] = "stand-in failure";
+                result.RawResult = JsonSerializer.Serialize(result.ResultDictionary);
+            }
+            else if (path.EndsWith("/picture"))
             {
                 result.Texture = new Texture2D(128, 128) { name = path };
                 result.RawResult = "{\"picture\":\"" + path + "\"}";
             }
             else if (path == "me/friends")
             {
-                result.RawResult = "{\"data\":" + User.GetProperty("friends").GetRawText() + "}";
+                result.RawResult = "{\"data\":" + (granted("user_friends") ? User.GetProperty("friends").GetRawText() : "[]") + "}";
             }
             else if (path == "me")
             {
-                foreach (string key in new[] { "id", "name", "email" }) result.ResultDictionary[key] = User.GetProperty(key).GetString();
+                foreach (string key in new[] { "id", "name", "email" })
+                    if (key != "email" || granted("email")) result.ResultDictionary[key] = User.GetProperty(key).GetString();
                 result.RawResult = JsonSerializer.Serialize(result.ResultDictionary);
             }
             Engine.NextFrame(() => callback(result));
@@ -111,7 +125,7 @@ namespace Facebook.Unity
 
         public static void AppRequest(string message, IEnumerable<string> to = null, IEnumerable<object> filters = null, IEnumerable<string> excludeIds = null, int? maxRecipients = null, string data = "", string title = "", FacebookDelegate<IAppRequestResult> callback = null)
         {
-            Engine.NextFrame(() => { if (callback != null) callback(new Result { RawResult = "{\"request\":\"" + message + "\"}" }); });
+            Engine.NextFrame(() => { if (callback != null) callback(new Result { RawResult = "{\"request\":\"" + message + "\",\"to\":" + JsonSerializer.Serialize(to) + "}" }); });
         }
 
         public static class Mobile

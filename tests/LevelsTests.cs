@@ -3,6 +3,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Analytics;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 public class LevelsTests : GameTest
@@ -60,6 +61,7 @@ public class LevelsTests : GameTest
         tutorial.OnCallback_ButtonNext();
         Assert.Equal("OKAY", tutorial._button.text);
         Transform module = Find("TutorialManager/AimShoot(Clone)").transform;
+        Assert.Equal(new[] { "AimShoot", "MatchThree" }, new[] { "A", "B" }.Select(p => module.Find(p + "/VIDEO").GetComponent<RawImage>().texture.name));
         Assert.False(module.Find("A").gameObject.activeSelf);
         Assert.True(module.Find("B").gameObject.activeSelf);
         tutorial.OnCallback_ButtonNext();

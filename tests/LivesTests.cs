@@ -67,7 +67,7 @@ public class LivesTests : GameTest
     }
 
     [Fact]
-    public void WithoutTheTimeServerDeviceTimeIsUsed()
+    public void WithoutTheTimeServerDeviceTimeIsUsedUntilAResumeSyncsAgain()
     {
         string server = Environment.GetEnvironmentVariable("STANDIN_SERVER");
         Environment.SetEnvironmentVariable("STANDIN_SERVER", "http://127.0.0.1:1");
@@ -76,7 +76,13 @@ public class LivesTests : GameTest
             Load("Bedroom");
             Assert.False(LivesManager.Instance._hasConnection);
             Assert.InRange((LivesManager.Instance.GetCurrentDateTime() - DateTime.Now).TotalSeconds, -1, 1);
+            RunMinutes(30);
         }
         finally { Environment.SetEnvironmentVariable("STANDIN_SERVER", server); }
+
+        Engine.Broadcast("OnApplicationFocus", true);
+        Engine.Step();
+        Assert.True(LivesManager.Instance._hasConnection);
+        Assert.InRange((LivesManager.Instance.GetCurrentDateTime() - DateTime.Now).TotalSeconds, -2, 2);
     }
 }

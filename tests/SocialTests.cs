@@ -39,7 +39,8 @@ public class SocialTests : GameTest
         ui.Social_ShowFriends();
         Transform list = ui._socialFriends.GetComponent<FriendsPopulator>()._container;
         Assert.Equal(SocialManager.Instance._Friends.Select(f => f.name), list.Cast<Transform>().Select(t => t.GetComponent<FriendModule>()._txtName.text));
-        Assert.Equal(new[] { "Alex Friend", "Jo Friend" }, SocialManager.Instance._Friends.Select(f => f.name).Take(2));
+        Assert.Equal(new[] { "Alex Friend", "Jo Friend" }, SocialManager.Instance._Friends.Select(f => f.name));
+        Assert.All(SocialManager.Instance._Friends, f => Assert.Equal(f.id + "/picture", f.picture.name));
 
         int seen = Server.received.Count;
         list.GetChild(1).GetComponent<FriendModule>().OnCallback_SendLife();
@@ -51,6 +52,27 @@ public class SocialTests : GameTest
         Assert.Equal(SystemInfo.deviceUniqueIdentifier, gift["user_udid"]);
 
         Assert.Contains("\"invited\"", Logged(() => { ui.Social_InviteFriend(); Engine.Step(); }));
+        Assert.Contains("\"to\":[\"10003\"]", Logged(() => { SocialManager.Instance.SendGiftToFriend("10003"); Engine.Step(); }));
+    }
+
+    [Fact]
+    public void ADeclinedPermissionOrAFailedPictureStillCompletesTheProfile()
+    {
+        Load("Bedroom");
+        Facebook.Unity.FB.declined.UnionWith(new[] { "email", "user_friends" });
+        CommonUI.Instance.ShowSocialPrompt();
+        CommonUI.Instance.Social_Connect();
+        Engine.Run(1f);
+        Assert.Equal("Sam Standin", CommonUI.Instance._socialProfileName.text);
+        Assert.Equal("0", CommonUI.Instance._socialProfileFriends.text);
+
+        Restart();
+        Load("Bedroom");
+        Facebook.Unity.FB.failing.Add("10002/picture");
+        CommonUI.Instance.Social_Connect();
+        Engine.Run(1f);
+        Assert.All(SocialManager.Instance._Friends, f => Assert.NotNull(f.current));
+        Assert.NotNull(SocialManager.Instance._Friends[1].picture);
     }
 
     [Fact]
@@ -79,13 +101,14 @@ public class SocialTests : GameTest
         CommonUI.Instance.Social_Connect();
         Engine.Run(1f);
         List<PlayerManager.SaveData.ChapterLevelData> chapters = PlayerManager.Instance._PlayerSaveData.chapterLevelData;
-        foreach (var level in chapters[0].level.Concat(chapters[1].level.Take(4))) level.stars = 1;
+        foreach (var level in chapters[0].level.Concat(chapters[1].level.Take(4))) { level.stars = 1; level.points = 100; }
         int seen = Server.received.Count;
         social.SubmitPlayerProgress();
         Engine.Step();
         Dictionary<string, string> progress = Received("/TAM/submit.php", seen);
         Assert.Equal("10001", progress["user_id"]);
         Assert.Matches(@"^\D*1\D+4\D*$", progress["user_chapter_level"]);
+        Assert.Equal("1400", progress["user_score"]);
     }
 }
 
@@ -145,6 +168,13 @@ public class QRTests : GameTest
         Assert.False(CommonUI.Instance._rewardPrompt.gameObject.activeSelf);
         Assert.True(CommonUI.Instance._basicPrompt.activeSelf);
         Assert.Equal("Oh no!", CommonUI.Instance._basicTitle.text);
+        Assert.Equal(gummies + 20, player.Gummies);
+
+        string server = Environment.GetEnvironmentVariable("STANDIN_SERVER");
+        Environment.SetEnvironmentVariable("STANDIN_SERVER", "http://127.0.0.1:1");
+        try { Scan("GUMMIES10"); }
+        finally { Environment.SetEnvironmentVariable("STANDIN_SERVER", server); }
+        Assert.False(CommonUI.Instance._rewardPrompt.gameObject.activeSelf);
         Assert.Equal(gummies + 20, player.Gummies);
     }
 }

@@ -71,7 +71,9 @@ namespace UnityEngine.Video
         public void Prepare()
         {
             isPrepared = true;
-            texture = new Texture2D(256, 256) { name = clip == null ? "video" : clip.name };
+            // One texture per player; it shows whatever clip the player holds.
+            if (texture == null) texture = new Texture2D(256, 256);
+            texture.name = clip == null ? "video" : clip.name;
         }
     }
 }
