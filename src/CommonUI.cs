@@ -124,7 +124,7 @@ public class CommonUI : MonoBehaviour
         {
             _debugFps.gameObject.SetActive(true);
             _debuTarget.gameObject.SetActive(true);
-            _debugFps.text = ((float)fps).ToString("00") + " FPS";
+            _debugFps.text = fps.ToString("00") + " FPS";
             _debuTarget.text = Common._TargetFPS + " TARGET";
         }
         else
@@ -1198,7 +1198,7 @@ public class CommonUI : MonoBehaviour
         }
         else
         {
-            float percentageInFloat = ((float)_starSum / (float)_starMax) * 100f;
+            float percentageInFloat = ((float)_starSum / _starMax) * 100f;
             // This is the number without percentage symbol
             _chapterInfoProgress.text = Mathf.RoundToInt(percentageInFloat).ToString() + "%";
         }
@@ -1258,8 +1258,6 @@ public class CommonUI : MonoBehaviour
         // Chapter 9 adds the counts of chapters 0 to 8, including its own predecessor, ch9.
         // Chapters above 9 leave the value at 0.
         if (_chapterLevel.chapter == 9) { _levelNumberSingle = _chapterLevel.level + (ch1 + ch2 + ch3 + ch4 + ch5 + ch6 + ch7 + ch8 + ch9); }
-
-        int _levelNumberOverall = _chapterLevel.level + 1;
 
         _levelNumberSingle++;
         _levelInfoTitleLevel.text = "Level " + _levelNumberSingle;
@@ -1955,15 +1953,15 @@ public class CommonUI : MonoBehaviour
         // Displayed worth is the store price times a fixed multiplier, rounded to a whole number.
         // For example a price of 4.99 gives 4.99 × 5.8 = 28.942, which rounds to 29 and shows as
         // code + "29.00" because of the "F" format.
-        decimal _0 = _iapButton[0].GetPrice() * 5.8m;
-        float _00 = Mathf.Round((float)_0);
-        _starterPackWorth[0].text = _iapButton[0].GetCurrencyCode() + _00.ToString("F");
+        decimal _worthA = _iapButton[0].GetPrice() * 5.8m;
+        float _roundedA = Mathf.Round((float)_worthA);
+        _starterPackWorth[0].text = _iapButton[0].GetCurrencyCode() + _roundedA.ToString("F");
 
         // Same calculation for the second pack with its own multiplier. For example 9.99 × 4.45 =
         // 44.4555, which rounds to 44 and shows as "44.00".
-        decimal _1 = _iapButton[1].GetPrice() * 4.45m;
-        float _11 = Mathf.Round((float)_1);
-        _starterPackWorth[1].text = _iapButton[1].GetCurrencyCode() + _11.ToString("F");
+        decimal _worthB = _iapButton[1].GetPrice() * 4.45m;
+        float _roundedB = Mathf.Round((float)_worthB);
+        _starterPackWorth[1].text = _iapButton[1].GetCurrencyCode() + _roundedB.ToString("F");
 
     }
 
