@@ -308,7 +308,7 @@ public class CommonUI : MonoBehaviour
 
 
 
-    bool _livesAdvert;
+    bool _respawnAdvertWatched;
 
     public GameObject _retryPrompt;
     GameObject _retryCallback;
@@ -771,7 +771,7 @@ public class CommonUI : MonoBehaviour
         _respawnSkipQuan.text = GlobalController.costSkip.ToString();
         // A player who has failed consecutively is offered skip instead of the advert. The advert
         // needs the rewarded-ad cap not yet reached and no advert already used for extra shots,
-        // tracked by _livesAdvert.
+        // tracked by _respawnAdvertWatched.
         if (PlayerManager.Instance.PlayedOverConsecutive())
         {
             iTween.MoveTo(_respawnSkipContainer, iTween.Hash("position", new Vector3(0, -170, 0), "time", 0.5f, "delay", 1.5f, "islocal", true, "onstarttarget", gameObject, "onstart", "iTween_OnStart_Skip"));
@@ -783,7 +783,7 @@ public class CommonUI : MonoBehaviour
                 return;
             }
 
-            if (_livesAdvert)
+            if (_respawnAdvertWatched)
             {
                 return;
             }
@@ -882,7 +882,7 @@ public class CommonUI : MonoBehaviour
             OnCallback_Respawn_AdvertComplete(_placement.getRewardAmount());
             // Set after an extra-shot advert completes. Nothing shown here clears it, so later
             // respawn prompts do not slide the advert button in again.
-            _livesAdvert = true;
+            _respawnAdvertWatched = true;
         }
         if (_type == AdsManager.RewardedAdType.ExtraLife)
         {
