@@ -1396,7 +1396,7 @@ public class CommonUI : MonoBehaviour
     }
     IEnumerator ShowPowerupPrompt_Delay()
     {
-        yield return new WaitForSeconds(0.25f);
+        yield return new WaitForSeconds(_fixedTime);
         StartCoroutine(FadeBackdrop(true, _powerupContainer));
         _powerupContainer.SetActive(true);
     }
@@ -1650,7 +1650,7 @@ public class CommonUI : MonoBehaviour
     }
     IEnumerator ShowLivesPrompt_Delay()
     {
-        yield return new WaitForSeconds(0.25f);
+        yield return new WaitForSeconds(_fixedTime);
         StartCoroutine(FadeBackdropShop(true, _livesContainer));
         _livesContainer.SetActive(true);
     }
@@ -1831,7 +1831,7 @@ public class CommonUI : MonoBehaviour
     }
     IEnumerator ShowShopPrompt_Delay()
     {
-        yield return new WaitForSeconds(0.25f);
+        yield return new WaitForSeconds(_fixedTime);
         StartCoroutine(FadeBackdropShop(true, _shopContainer));
         _shopContainer.SetActive(true);
         IncentiveManager.Instance.HideIncentive();
@@ -1994,7 +1994,7 @@ public class CommonUI : MonoBehaviour
     }
     IEnumerator ShowIncentivePrompt_Delay()
     {
-        yield return new WaitForSeconds(0.25f);
+        yield return new WaitForSeconds(_fixedTime);
         StartCoroutine(FadeBackdropShop(true, _starterPackContainer));
         _starterPackContainer.SetActive(true);
         IncentiveManager.Instance.HideIncentive();
