@@ -24,13 +24,13 @@ public class StrawberryblastEffect : MonoBehaviour
 
     public void PlayEffect(List<Vector2> affected)
     {
-        List<Transform> _bs = new List<Transform>();
+        List<Transform> _bubbles = new List<Transform>();
         foreach(Vector2 _pos in affected)
         {
-            _bs.Add(InGameGrid.Instance.gridList[(int)_pos.y][(int)_pos.x].obj.transform);
+            _bubbles.Add(InGameGrid.Instance.gridList[(int)_pos.y][(int)_pos.x].obj.transform);
         }
         trail.SetActive(false);
-        StartCoroutine(Effect(_bs));
+        StartCoroutine(Effect(_bubbles));
 
     }
 
@@ -38,8 +38,6 @@ public class StrawberryblastEffect : MonoBehaviour
     {
         float _r = Random.Range(0.9f, 1.1f);
         AudioManager.Instance.PlaySFX(_sfx, 1, _r);
-
-        float time = Time.time;
 
         blasts[0].transform.localScale = new Vector3(0.2f, 0.2f, 0.2f);
         blasts[0].Play();

@@ -19,16 +19,16 @@ public class UnicornEffect : MonoBehaviour
 
     public void PlayEffect(List<Vector2> affected)
     {
-        List<Transform> _bs = new List<Transform>();
+        List<Transform> _bubbles = new List<Transform>();
         foreach (Vector2 _pos in affected)
         {
             if (GridHelpers.GetBubbleObj(_pos) != null)
             {
-                _bs.Add(GridHelpers.GetBubbleObj(_pos).transform);
+                _bubbles.Add(GridHelpers.GetBubbleObj(_pos).transform);
             }
         }
 
-        StartCoroutine(Effect(_bs));
+        StartCoroutine(Effect(_bubbles));
     }
 
     IEnumerator Effect(List<Transform> _bubbles)
@@ -53,8 +53,7 @@ public class UnicornEffect : MonoBehaviour
         {
             if (_bubbles[i] != null && _bubbles[i].GetComponent<BubbleBaseScript>().popping == false)
             {
-                int _current = i;
-                float _value = (float)_current / (float)_count;
+                float _value = (float)i / _count;
 
                 GameObject _burst = Instantiate(_prefabBurst);
                 _burst.transform.position = _bubbles[i].position;
