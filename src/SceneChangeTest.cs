@@ -22,23 +22,17 @@ public class SceneChangeTest : MonoBehaviour {
         DontDestroyOnLoad(this);
         SceneManager.activeSceneChanged += ActiveSceneChanged;
 
-        Scene scene = SceneManager.GetActiveScene();
-        string name = scene.name;
-        Debug.LogError("ON AWAKE ; " + name);
+        Debug.LogError("ON AWAKE ; " + SceneManager.GetActiveScene().name);
     }
     // Use this for initialization
     void Start ()
     {
-        Scene scene = SceneManager.GetActiveScene();
-        string name = scene.name;
-        Debug.LogError("ON START ; " + name);
+        Debug.LogError("ON START ; " + SceneManager.GetActiveScene().name);
     }
 
     private void OnEnable()
     {
-        Scene scene = SceneManager.GetActiveScene();
-        string name = scene.name;
-        Debug.LogError("ON ENABLED ; " + name);
+        Debug.LogError("ON ENABLED ; " + SceneManager.GetActiveScene().name);
     }
 
     /// <summary>
@@ -46,8 +40,6 @@ public class SceneChangeTest : MonoBehaviour {
     /// </summary>
     public void ActiveSceneChanged(Scene previousScene, Scene newScene)
     {
-        Scene scene = SceneManager.GetActiveScene();
-        string name = scene.name;
-        Debug.LogError("ON DELEGATE ; " + name);
+        Debug.LogError("ON DELEGATE ; " + SceneManager.GetActiveScene().name);
     }
 }
