@@ -8,7 +8,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// The chapter window, the chapter maps and their level buttons (jobs J2-J6).
+// The chapter window, the chapter maps and their level buttons.
 public class MapTests : GameTest
 {
     internal static CommonUI UI => CommonUI.Instance;
